@@ -1,0 +1,10 @@
+using UnityEngine;
+using TMPro;
+
+public class UserIDShow : MonoBehaviour
+{
+    public void UpdateUserID(string asd)
+    {
+        gameObject.GetComponent<TextMeshProUGUI>().text = asd;
+    }
+}
