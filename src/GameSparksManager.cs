@@ -65,6 +65,7 @@ public class GameSparksManager : MonoBehaviour
                     // This is set once the login succeeds, without waiting for the token grant to
                     // finish.
                     authenticated = true;
+                    GameObject.Find("UserID").GetComponent<UserIDShow>().UpdateUserID(response.UserId);
                 }
                 else
                 {

@@ -32,12 +32,12 @@ public class ListTesting : MonoBehaviour {
 
     void ListTest1()
     {
-        List<asd> lst = new List<asd>();
+        List<NameHolder> lst = new List<NameHolder>();
         Debug.Log(lst.Count);
         Debug.Log(lst.Capacity);
-        lst.Add(new asd("birinci"));
-        lst.Add(new asd("ikinci"));
-        lst.Add(new asd("ucuncu"));
+        lst.Add(new NameHolder("birinci"));
+        lst.Add(new NameHolder("ikinci"));
+        lst.Add(new NameHolder("ucuncu"));
         Debug.Log(lst.Count);
         Debug.Log(lst.Capacity);
         Debug.Log(lst[0].name);

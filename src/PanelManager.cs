@@ -715,8 +715,6 @@ public class PanelManager : MonoBehaviour {
         // ones get a server ID and are added, while existing ones are updated by their stored id.
         for(int i = 0; i < parent.childCount - 1; i++) //-1 -> skip the buttons row, which is the last child
         {
-            // isNew is never cleared after a successful add, so saving again without reloading
-            // adds the tip a second time.
             if (parent.GetChild(i).GetComponent<TipBehavior>().isNew == true)
             {
                 processing = true;
@@ -780,6 +778,8 @@ public class PanelManager : MonoBehaviour {
                 });
 
                 yield return new WaitWhile(() => { return processing; });
+                parent.GetChild(i).GetComponent<TipBehavior>().isNew = false;
+                parent.GetChild(i).GetComponent<TipBehavior>().id = tipToSend._id;
                 /*********************************************************************************************/
             }
             else
