@@ -130,7 +130,7 @@ namespace UnityEngine
         class UnityRules : DefaultContractResolver
         {
             protected override List<MemberInfo> GetSerializableMembers(Type type)
-                => type.GetFields(BindingFlags.Instance | BindingFlags.Public).Where(f => !f.IsNotSerialized && Serializable(f.FieldType)).Cast<MemberInfo>().ToList();
+                => type.GetFields(BindingFlags.Instance | BindingFlags.Public).Where(f => !f.IsDefined(typeof(NonSerializedAttribute), false) && Serializable(f.FieldType)).Cast<MemberInfo>().ToList();
 
             static bool Serializable(Type t)
             {

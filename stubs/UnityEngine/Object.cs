@@ -55,7 +55,7 @@ namespace UnityEngine
             for (int i = 0; i < source.components.Count; i++)
                 for (var t = source.components[i].GetType(); t != typeof(Object); t = t.BaseType)
                     foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                        if (!f.IsNotSerialized)
+                        if (!f.IsDefined(typeof(NonSerializedAttribute), false))
                         {
                             object v = f.GetValue(source.components[i]);
                             if (v is Object o && map.TryGetValue(o, out var mapped)) v = mapped;
