@@ -95,5 +95,5 @@ sealed class App
         return folder;
     }
 
-    public void DamageStore() => File.WriteAllText(Path.Combine(Folder, "GameSparksStore.json"), "{ damaged");
+    public static void DamageStore(string folder) => File.WriteAllText(Path.Combine(folder, "GameSparksStore.json"), "{ damaged");
 }

@@ -15,12 +15,22 @@ public class ClientTests
         Assert.Contains("matchSlider: slider 1 (1..1)", app.Screen);
         Assert.Contains("HIGH ODDS", app.Do("slide oddSlider 3"));
         app.End();
-        Assert.Contains("TokenAmountText: 3", new App(folder, "client").Screen);
+        var again = new App(folder, "client");
+        Assert.Contains("TokenAmountText: 3", again.Screen);
+        again.End();
 
-        var empty = new App(App.NewFolder(), "client").Screen;
+        var noTips = new App(App.NewFolder(), "client");
+        var empty = noTips.Screen;
+        noTips.End();
         Assert.Contains("NotificationsOn:", empty);
         Assert.DoesNotContain("NotificationsOff:", empty);
         Assert.DoesNotContain("Generate:", empty);
+
+        var damaged = App.NewFolder();
+        App.DamageStore(damaged);
+        var stuck = new App(damaged, "client");
+        Assert.Contains("loadingInfoText: Connecting to Servers...", stuck.Screen);
+        Assert.Contains("log: Error Authenticating Device...", stuck.End());
     }
 
     [Fact]
@@ -49,6 +59,7 @@ public class ClientTests
         Assert.Contains("You already have this combine.", again);
         Assert.Contains("TokenAmountText: 7", again);
         Assert.Single(app.Store["players"][App.Device]["combines"].AsArray());
+        app.End();
     }
 
     [Fact]
@@ -60,6 +71,7 @@ public class ClientTests
         Assert.Contains("InfoText: BUY TOKEN", app.Do("click warningBTN"));
         Assert.Contains("WarningButtonText: Store", app.Do("click myCombinesBTN"));
         Assert.Empty(app.Store["players"][App.Device]["combines"].AsArray());
+        app.End();
     }
 
     [Fact]
@@ -81,6 +93,7 @@ public class ClientTests
         Assert.Contains("Card: (button)", app.Do("click No"));
         Assert.Contains("WarningButtonText: Generate", app.Do("click Disable", "click Yes"));
         Assert.Equal(0, (int)app.Store["players"][App.Device]["combines"][0]["show"]);
+        app.End();
     }
 
     [Fact]
@@ -96,6 +109,7 @@ public class ClientTests
         var paid = App.Paid(folder);
         Assert.Contains("TokenAmountText: 8", paid.Do("click buyTokenBTN", "click Buy005"));
         Assert.Equal(5, (int)paid.Store["stats"][0]["NEWTOKEN"]);
+        paid.End();
     }
 
     [Fact]
@@ -138,7 +152,7 @@ public class ClientTests
     {
         var app = new App(App.WriteStore(null, "1.30"), "client");
         Assert.Contains("UserID: " + (string)app.Store["players"][App.Device]["userId"], app.Screen);
-        app.DamageStore();
+        App.DamageStore(app.Folder);
         var loading = app.Do("click Generate");
         Assert.Contains("loadingInfoText: Generating Combine...", loading);
         int before = int.Parse(Regex.Match(loading, @"loadingGearIcon: .* turned (\d+)").Groups[1].Value);

@@ -79,7 +79,9 @@ public class PanelTests
         Assert.Contains("Drawable: (button) image #FF0000FF", list);
         again.Do("click Actual", "click Update");
         again.End();
-        Assert.Single(Regex.Matches(new App(folder, "panel").Do("click editMatchBTN"), "Label: Match"));
+        var third = new App(folder, "panel");
+        Assert.Single(Regex.Matches(third.Do("click editMatchBTN"), "Label: Match"));
+        third.End();
     }
 
     [Fact]
@@ -111,7 +113,7 @@ public class PanelTests
     public void ErrorsShowTheirMessageAndBackAndExitWork()
     {
         var app = new App(App.WriteStore(null, "1.30"), "panel");
-        app.DamageStore();
+        App.DamageStore(app.Folder);
         Assert.Contains("ErrorText: Fetch Matches failed", app.Do("click editMatchBTN"));
         Assert.DoesNotContain("ErrorText", app.Do("click Close"));
         var menu = app.Do("click Back");

@@ -49,7 +49,7 @@ namespace GameSparks
                 var player = Player(store);
                 player["displayName"] = displayName;
                 File.WriteAllText(path, store.ToString());
-                return new AuthenticationResponse { NewPlayer = isNew, UserId = (string)player["userId"], ScriptData = new GSData(new JObject()) };
+                return new AuthenticationResponse { NewPlayer = isNew, UserId = (string)player["userId"] };
             }
             catch (Exception e)
             {

@@ -15,7 +15,7 @@ namespace UnityEngine
 {
     public static class UnityPlayer
     {
-        public const float FrameTime = 1f / 30;
+        internal const float FrameTime = 1f / 30;
         internal static readonly List<GameObject> roots = new List<GameObject>();
         internal static readonly List<Object> toDestroy = new List<Object>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
