@@ -8,7 +8,7 @@ using System.Linq;
 namespace UnityEngine.Purchasing
 {
     public enum ProductType { Consumable }
-    public enum PurchaseProcessingResult { Complete, Pending }
+    public enum PurchaseProcessingResult { Complete }
     public enum InitializationFailureReason { PurchasingUnavailable }
     public enum PurchaseFailureReason { PaymentDeclined }
 
