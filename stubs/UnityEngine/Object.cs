@@ -137,7 +137,7 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
-            var c = new Coroutine { routine = routine, owner = this, frame = UnityPlayer.frameCount };
+            var c = new Coroutine { routine = routine, owner = this };
             if (UnityPlayer.Step(c)) UnityPlayer.coroutines.Add(c);
             return c;
         }
