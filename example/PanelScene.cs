@@ -1,5 +1,6 @@
 // The admin panel's scene: its objects, the fields Unity's inspector would set, and the
 // inspector's listeners.
+using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -22,6 +23,7 @@ static class PanelScene
         Label("UserID", canvas).gameObject.AddComponent<UserIDShow>();
         panel.addMatchBTN = Btn("addMatchBTN", canvas);
         panel.editMatchBTN = Btn("editMatchBTN", canvas);
+        panel.AddMatchInputFields = new List<InputField>();
         Btn("Exit", canvas, panel.ExitApp);
 
         var add = Obj("addMatchSection", canvas);

@@ -268,12 +268,24 @@ public class AppManager : MonoBehaviour
                     NoDrawableWarning();
                 }
             }
+            else
+            {
+                NoConnectionWarning();
+            }
         });
     }
 
     public void NoDrawableWarning()
     {
         appState = AppState.noDrawable;
+        UpdateCurrentScreen();
+    }
+
+    private void NoConnectionWarning()
+    {
+        StopAllCoroutines();
+
+        appState = AppState.noConnection;
         UpdateCurrentScreen();
     }
 
@@ -309,6 +321,10 @@ public class AppManager : MonoBehaviour
                 isMyCombinesFetched = true;
 
                 processing = false;
+            }
+            else
+            {
+                NoConnectionWarning();
             }
         });
     }
@@ -465,6 +481,8 @@ public class AppManager : MonoBehaviour
                 break;
             case AppState.myCombines:              
                 ShowMyCombines();                
+                if (appState != AppState.myCombines)
+                    break;
                 MyCombinesGO.SetActive(true);
                 myCombinesParent.parent.parent.GetComponent<ScrollRect>().verticalScrollbar.value = 1;
                 InfoText.text = "MY COMBINES";
@@ -757,6 +775,10 @@ public class AppManager : MonoBehaviour
                                      ReduceToken(tokenCost);
                                      FetchCombines();
                                  }
+                                 else
+                                 {
+                                     NoConnectionWarning();
+                                 }
                              });
 
         DateTime dtime = DateTime.UtcNow;
@@ -842,6 +864,10 @@ public class AppManager : MonoBehaviour
 
                 processing = false;
             }
+            else
+            {
+                NoConnectionWarning();
+            }
         });
     }
 
@@ -854,6 +880,10 @@ public class AppManager : MonoBehaviour
             if (!response.HasErrors)
             {
                 processing = false;
+            }
+            else
+            {
+                NoConnectionWarning();
             }
         });
     }
@@ -978,11 +1008,11 @@ public class AppManager : MonoBehaviour
             {
                 lowTipsList.Add(fetchedTips[i]);
             }
-            else if (Convert.ToSingle(fetchedTips[i].odd) >= 1.35f && Convert.ToSingle(fetchedTips[i].odd) <= 2.2f)
+            if (Convert.ToSingle(fetchedTips[i].odd) >= 1.35f && Convert.ToSingle(fetchedTips[i].odd) <= 2.2f)
             {
                 mediumTipsList.Add(fetchedTips[i]);
             }
-            else if (Convert.ToSingle(fetchedTips[i].odd) >= 2f)
+            if (Convert.ToSingle(fetchedTips[i].odd) >= 2f)
             {
                 highTipsList.Add(fetchedTips[i]);
             }

@@ -28,12 +28,12 @@ public class PanelManager : MonoBehaviour {
 
     private void Update()
     {
-        if(Input.GetKeyDown(KeyCode.Tab))
+        if(Input.GetKeyDown(KeyCode.Tab) && AddMatchInputFields.Count > 0)
         {
             // The index is static and is shared with the InputFieldID components, which presumably
             // update it when a field is selected. Pressing Tab moves to the next field and wraps
             // back to 0 past the last one. The list is only filled by InitAddMatchInputFields, so
-            // Tab before "Add match" is opened meets a null or empty list.
+            // Tab does nothing before "Add match" is opened.
             AddMatchInputFieldIndex++;
 
             if(AddMatchInputFieldIndex == AddMatchInputFields.Count)
@@ -175,7 +175,16 @@ public class PanelManager : MonoBehaviour {
         match.league = addMatchSection.GetChild(0).FindChild("League").GetChild(1).GetComponent<InputField>().text;
         GetMatchDate(match);
         GetMatchTime(match);
-        SetMatchDateTime(match);
+        try
+        {
+            SetMatchDateTime(match);
+        }
+        catch (Exception)
+        {
+            loading.SetActive(false);
+            ShowError("Wrong date or time");
+            return;
+        }
         match.home = addMatchSection.GetChild(0).FindChild("Home").GetChild(1).GetComponent<InputField>().text;
         match.away = addMatchSection.GetChild(0).FindChild("Away").GetChild(1).GetComponent<InputField>().text;
 
@@ -220,8 +229,8 @@ public class PanelManager : MonoBehaviour {
        int min = Convert.ToInt16(m.timeString[3].ToString() + m.timeString[4].ToString()); // MINUTE
 
        // Throws ArgumentOutOfRangeException when the parsed parts are not a real date, for example
-       // month 13 or day 31 in April. Nothing here catches it, so the save or update stops before
-       // any request is sent.
+       // month 13 or day 31 in April. SaveMatch and UpdateMatchEnum catch it and show an error, so
+       // the save or update stops before any request is sent.
        DateTime dt = new DateTime(y, mo, d, h, min, 0);
        m.datetime = dt;
     }
@@ -305,11 +314,13 @@ public class PanelManager : MonoBehaviour {
             .SetEventAttribute("AWAY", match.away)
             .SetEventAttribute("DATETIME", match.datetime.ToString())
             .Send((response) => {
-                // Only a successful response clears the flag, so a failed AddMatch stalls the
-                // coroutine with no error shown.
                 if (!response.HasErrors)
                 {
                     processing = false;
+                }
+                else
+                {
+                    ShowError("AddMatch Error");
                 }
             });
 
@@ -373,9 +384,14 @@ public class PanelManager : MonoBehaviour {
             .SetEventAttribute("TIP", tipList[i].tip)
             .SetEventAttribute("ODD", tipList[i].odd.ToString())
             .Send((response) => {
-                // The flag clears whatever the response, so a failed AddTip is ignored and the
-                // loop goes on.
-                processing = false;
+                if (!response.HasErrors)
+                {
+                    processing = false;
+                }
+                else
+                {
+                    ShowError("AddTip Error");
+                }
             });
 
             yield return new WaitWhile(() => { return processing; });
@@ -555,9 +571,19 @@ public class PanelManager : MonoBehaviour {
         m.away = g.GetChild(4).GetComponent<InputField>().text;
         m.dateString = g.GetChild(7).GetComponent<InputField>().text;
         m.timeString = g.GetChild(8).GetComponent<InputField>().text;
-        SetMatchDateTime(m);
+        try
+        {
+            SetMatchDateTime(m);
+        }
+        catch (Exception)
+        {
+            SetProcessingPopUp(false);
+            ShowError("Wrong date or time");
+            yield break;
+        }
 
-        processing = true;
+        // Its own flag too, so that an update never clears the flag a save is waiting on.
+        bool updating = true;
         new GameSparks.Api.Requests.LogEventRequest()
             .SetEventKey("UpdateMatch")
             .SetEventAttribute("ID", m._id)
@@ -572,7 +598,7 @@ public class PanelManager : MonoBehaviour {
                 if (!response.HasErrors)
                 {
                     SetProcessingPopUp(false);
-                    processing = false;
+                    updating = false;
                 }
                 else
                 {
@@ -580,13 +606,14 @@ public class PanelManager : MonoBehaviour {
                 }
             });
 
-        yield return new WaitWhile(() => { return processing; });
+        yield return new WaitWhile(() => { return updating; });
 
     }
 
     IEnumerator ShowTipsOfMatch(Match m, Button b)
     {
-        processing = true;
+        // Its own flag, so that loading tips never clears the flag a save is waiting on.
+        bool loadingTips = true;
 
         if (m.__tipsParent != null)
         {
@@ -641,11 +668,11 @@ public class PanelManager : MonoBehaviour {
                     m.__tipsParent.GetChild(0).SetAsLastSibling();
                 
                     b.enabled = true;
-                    processing = false;
+                    loadingTips = false;
                 }
             });
 
-        yield return new WaitWhile(() => { return processing; });
+        yield return new WaitWhile(() => { return loadingTips; });
     }
 
     void AskForDeleteTipApproval(Tip ti, GameObject t)
@@ -774,7 +801,14 @@ public class PanelManager : MonoBehaviour {
                 .SetEventAttribute("TIP", tipToSend.tip)
                 .SetEventAttribute("ODD", tipToSend.odd.ToString())
                 .Send((response) => {
-                    processing = false;
+                    if (!response.HasErrors)
+                    {
+                        processing = false;
+                    }
+                    else
+                    {
+                        ShowError("AddTip Error");
+                    }
                 });
 
                 yield return new WaitWhile(() => { return processing; });
@@ -798,7 +832,14 @@ public class PanelManager : MonoBehaviour {
                 .SetEventAttribute("TIP", tipToSend.tip)
                 .SetEventAttribute("ODD", tipToSend.odd.ToString())
                 .Send((response) => {
-                    processing = false;
+                    if (!response.HasErrors)
+                    {
+                        processing = false;
+                    }
+                    else
+                    {
+                        ShowError("UpdateTip Error");
+                    }
                 });
 
                 yield return new WaitWhile(() => { return processing; });

@@ -95,5 +95,22 @@ sealed class App
         return folder;
     }
 
-    public static void DamageStore(string folder) => File.WriteAllText(Path.Combine(folder, "GameSparksStore.json"), "{ damaged");
+    // Makes the whole store unreadable, so every request fails, and returns what it held.
+    public static string DamageStore(string folder)
+    {
+        string path = Path.Combine(folder, "GameSparksStore.json"), held = File.Exists(path) ? File.ReadAllText(path) : null;
+        File.WriteAllText(path, "{ damaged");
+        return held;
+    }
+
+    public static void RestoreStore(string folder, string held) => File.WriteAllText(Path.Combine(folder, "GameSparksStore.json"), held);
+
+    // Makes one entry's id unreadable, so only the requests that look entries up by id fail.
+    public static void DamageEntry(string folder, string list, int index)
+    {
+        var path = Path.Combine(folder, "GameSparksStore.json");
+        var store = JsonNode.Parse(File.ReadAllText(path));
+        store[list][index]["_id"] = "damaged";
+        File.WriteAllText(path, store.ToJsonString());
+    }
 }

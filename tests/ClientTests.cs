@@ -12,7 +12,7 @@ public class ClientTests
         Assert.Contains("TokenAmountText: 3", app.Screen);
         Assert.Contains("matchSlider: slider 1 (1..2)", app.Screen);
         Assert.Contains("MEDIUM ODDS", app.Do("slide oddSlider 2"));
-        Assert.Contains("matchSlider: slider 1 (1..1)", app.Screen);
+        Assert.Contains("matchSlider: slider 1 (1..2)", app.Screen);
         Assert.Contains("HIGH ODDS", app.Do("slide oddSlider 3"));
         app.End();
         var again = new App(folder, "client");
@@ -31,6 +31,12 @@ public class ClientTests
         var stuck = new App(damaged, "client");
         Assert.Contains("loadingInfoText: Connecting to Servers...", stuck.Screen);
         Assert.Contains("log: Error Authenticating Device...", stuck.End());
+
+        var unreadable = App.WriteStore(null, "1.30", "1.50");
+        App.DamageEntry(unreadable, "matches", 1);
+        var failed = new App(unreadable, "client");
+        Assert.Contains("Message: No connection.", failed.Screen);
+        failed.End();
     }
 
     [Fact]
@@ -59,6 +65,9 @@ public class ClientTests
         Assert.Contains("You already have this combine.", again);
         Assert.Contains("TokenAmountText: 7", again);
         Assert.Single(app.Store["players"][App.Device]["combines"].AsArray());
+
+        App.DamageStore(app.Folder);
+        Assert.Contains("Message: No connection.", app.Do("click createCombineBTN", "click Generate"));
         app.End();
     }
 
@@ -70,6 +79,7 @@ public class ClientTests
         Assert.Contains("WarningButtonText: Store", app.Screen);
         Assert.Contains("InfoText: BUY TOKEN", app.Do("click warningBTN"));
         Assert.Contains("WarningButtonText: Store", app.Do("click myCombinesBTN"));
+        Assert.DoesNotContain("MY COMBINES", app.Screen);
         Assert.Empty(app.Store["players"][App.Device]["combines"].AsArray());
         app.End();
     }
@@ -152,9 +162,10 @@ public class ClientTests
     {
         var app = new App(App.WriteStore(null, "1.30"), "client");
         Assert.Contains("UserID: " + (string)app.Store["players"][App.Device]["userId"], app.Screen);
+        app.Do("click Generate", "click myCombinesBTN", "click Disable");
         App.DamageStore(app.Folder);
-        var loading = app.Do("click Generate");
-        Assert.Contains("loadingInfoText: Generating Combine...", loading);
+        var loading = app.Do("click Yes");
+        Assert.Contains("loadingInfoText: Disabing Combine...", loading);
         int before = int.Parse(Regex.Match(loading, @"loadingGearIcon: .* turned (\d+)").Groups[1].Value);
         int after = int.Parse(Regex.Match(app.Do("wait 1"), @"loadingGearIcon: .* turned (\d+)").Groups[1].Value);
         Assert.InRange(after - before, 39, 41);

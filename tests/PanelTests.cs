@@ -28,7 +28,13 @@ public class PanelTests
     {
         var app = new App(App.WriteStore(null, "1.50"), "panel");
         app.Do(FillForm);
-        app.Do("type Date/Input 31/04/2026", "click Save", "type Date/Input 25/12/2026", "type Time/Input 9:05", "click Save");
+        foreach (var wrong in new[] { "type Date/Input 31/04/2026", "type Time/Input 9:05" })
+        {
+            var error = app.Do(wrong, "click Save");
+            Assert.Contains("ErrorText: Wrong date or time", error);
+            Assert.DoesNotContain("Loading...", error);
+            app.Do("click Close", "type Date/Input 25/12/2026");
+        }
         Assert.Single(app.Store["matches"].AsArray());
         var saved = app.Do("type Time/Input 19:45", "click Save");
         Assert.DoesNotContain("Input:", saved);
@@ -39,9 +45,18 @@ public class PanelTests
         Assert.Equal("Galatasaray", (string)match["home"]);
         Assert.Equal("12/25/2026 19:45:00", (string)match["datetime"]);
         Assert.Equal(new[] { "2:1.30", "3:2.50" }, app.Store["tips"].AsArray().Where(t => (int)t["_idMatch"] == 2).Select(t => $"{t["_id"]}:{t["odd"]}"));
-        var log = app.End();
-        Assert.Contains("ArgumentOutOfRangeException", log);
-        Assert.Contains("FormatException", log);
+        app.End();
+
+        foreach (var (list, error) in new[] { ("matches", "ErrorText: AddMatch Error"), ("tips", "ErrorText: AddTip Error") })
+        {
+            var folder = App.WriteStore(null, "1.50");
+            App.DamageEntry(folder, list, 0);
+            var failed = new App(folder, "panel");
+            var screen = failed.Do("click addMatchBTN", "type Date/Input 25/12/2026", "type Time/Input 19:45", "click AddTip", "click Save");
+            Assert.Contains(error, screen);
+            Assert.Contains("Label: Date", screen);
+            failed.End();
+        }
     }
 
     [Fact]
@@ -71,6 +86,9 @@ public class PanelTests
         Assert.Equal(0, (int)match["drawable"]);
         Assert.Equal("Besiktas", (string)match["home"]);
         Assert.Equal("12/10/2026 20:30:00", (string)match["datetime"]);
+        var wrong = app.Do("type Date 31/04/2026", "click Update");
+        Assert.Contains("ErrorText: Wrong date or time", wrong);
+        Assert.DoesNotContain("Processing...", wrong);
         app.End();
 
         var again = new App(folder, "panel");
@@ -107,6 +125,17 @@ public class PanelTests
         Assert.DoesNotContain("Tip: [Tip1]", app.Do("click Delete", "click Yes"));
         Assert.Equal("Draw", (string)Assert.Single(app.Store["tips"].AsArray())["tip"]);
         app.End();
+
+        var failing = new App(App.WriteStore(null, "1.30", "1.50"), "panel");
+        failing.Do("click editMatchBTN", "click Tips", "click Add", "type Tip#2 New");
+        var held = App.DamageStore(failing.Folder);
+        var error = failing.Do("click Save");
+        Assert.Contains("ErrorText: UpdateTip Error", error);
+        Assert.Contains("Save: (button, can't press)", error);
+        App.RestoreStore(failing.Folder, held);
+        failing.Do("click Close", "click Tips#2", "click Update#2");
+        Assert.Equal(2, failing.Store["tips"].AsArray().Count);
+        failing.End();
     }
 
     [Fact]

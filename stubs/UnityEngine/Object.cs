@@ -141,6 +141,8 @@ namespace UnityEngine
             if (UnityPlayer.Step(c)) UnityPlayer.coroutines.Add(c);
             return c;
         }
+
+        public void StopAllCoroutines() => UnityPlayer.coroutines.RemoveAll(c => c.owner == this);
     }
 
     public class Transform : Component
