@@ -71,7 +71,9 @@ sealed class App
         lock (log) return log.ToString();
     }
 
-    public JsonNode Store => JsonNode.Parse(File.ReadAllText(Path.Combine(Folder, "GameSparksStore.json")));
+    static string StorePath(string folder) => Path.Combine(folder, "GameSparksStore.json");
+
+    public JsonNode Store => JsonNode.Parse(File.ReadAllText(StorePath(Folder)));
 
     public static string Device => Environment.MachineName;
 
@@ -91,26 +93,25 @@ sealed class App
             ["tips"] = new JsonArray(odds.Select((o, i) => (JsonNode)new JsonObject { ["_id"] = i + 1, ["_idMatch"] = i + 1, ["tip"] = "Tip" + (i + 1), ["odd"] = o }).ToArray())
         };
         if (tokens != null) store["players"] = new JsonObject { [Device] = new JsonObject { ["userId"] = "user1", ["token"] = tokens } };
-        File.WriteAllText(Path.Combine(folder, "GameSparksStore.json"), store.ToJsonString());
+        File.WriteAllText(StorePath(folder), store.ToJsonString());
         return folder;
     }
 
     // Makes the whole store unreadable, so every request fails, and returns what it held.
     public static string DamageStore(string folder)
     {
-        string path = Path.Combine(folder, "GameSparksStore.json"), held = File.Exists(path) ? File.ReadAllText(path) : null;
+        string path = StorePath(folder), held = File.Exists(path) ? File.ReadAllText(path) : null;
         File.WriteAllText(path, "{ damaged");
         return held;
     }
 
-    public static void RestoreStore(string folder, string held) => File.WriteAllText(Path.Combine(folder, "GameSparksStore.json"), held);
+    public static void RestoreStore(string folder, string held) => File.WriteAllText(StorePath(folder), held);
 
     // Makes one entry's id unreadable, so only the requests that look entries up by id fail.
     public static void DamageEntry(string folder, string list, int index)
     {
-        var path = Path.Combine(folder, "GameSparksStore.json");
-        var store = JsonNode.Parse(File.ReadAllText(path));
+        var store = JsonNode.Parse(File.ReadAllText(StorePath(folder)));
         store[list][index]["_id"] = "damaged";
-        File.WriteAllText(path, store.ToJsonString());
+        File.WriteAllText(StorePath(folder), store.ToJsonString());
     }
 }
