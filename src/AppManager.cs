@@ -302,11 +302,9 @@ public class AppManager : MonoBehaviour
 
                 for (int i = 0; i < combines.Count; i++)
                 {
-                    UCombine combine_ = new UCombine();
+                    GameSparks.Core.GSData combineData = (GameSparks.Core.GSData)combines[i].BaseData["combine"];
 
-                    GameSparks.Core.GSData uncombine = (GameSparks.Core.GSData)combines[i].BaseData["combine"];
-
-                    combine_ = JsonUtility.FromJson<UCombine>(uncombine.JSON);      
+                    UCombine combine_ = JsonUtility.FromJson<UCombine>(combineData.JSON);      
 
                     if (combines[i].BaseData.ContainsKey("_idCombine"))            
                         combine_._idCombine = System.Convert.ToInt16(combines[i].BaseData["_idCombine"].ToString());
@@ -895,10 +893,10 @@ public class AppManager : MonoBehaviour
             case 1:
                 for (int i = 0; i < combineToCreate.matchNumber; i++)
                 {
-                    int val2 = UnityEngine.Random.Range(0, copyLowTips.Count);
-                    tempTipIDList.Add(copyLowTips[val2]._id);
-                    int matchID = copyLowTips[val2]._idMatch;
-                    copyLowTips.RemoveAt(val2);
+                    int tipIndex = UnityEngine.Random.Range(0, copyLowTips.Count);
+                    tempTipIDList.Add(copyLowTips[tipIndex]._id);
+                    int matchID = copyLowTips[tipIndex]._idMatch;
+                    copyLowTips.RemoveAt(tipIndex);
 
                     for(int j = 0; j < copyLowTips.Count; j++)
                     {
@@ -913,10 +911,10 @@ public class AppManager : MonoBehaviour
             case 2:
                 for (int i = 0; i < combineToCreate.matchNumber; i++)
                 {
-                    int val2 = UnityEngine.Random.Range(0, copyMediumTips.Count);
-                    tempTipIDList.Add(copyMediumTips[val2]._id);
-                    int matchID = copyMediumTips[val2]._idMatch;
-                    copyMediumTips.RemoveAt(val2);
+                    int tipIndex = UnityEngine.Random.Range(0, copyMediumTips.Count);
+                    tempTipIDList.Add(copyMediumTips[tipIndex]._id);
+                    int matchID = copyMediumTips[tipIndex]._idMatch;
+                    copyMediumTips.RemoveAt(tipIndex);
 
                     for (int j = 0; j < copyMediumTips.Count; j++)
                     {
@@ -931,10 +929,10 @@ public class AppManager : MonoBehaviour
             case 3:
                 for (int i = 0; i < combineToCreate.matchNumber; i++)
                 {
-                    int val2 = UnityEngine.Random.Range(0, copyHighTips.Count);
-                    tempTipIDList.Add(copyHighTips[val2]._id);
-                    int matchID = copyHighTips[val2]._idMatch;
-                    copyHighTips.RemoveAt(val2);
+                    int tipIndex = UnityEngine.Random.Range(0, copyHighTips.Count);
+                    tempTipIDList.Add(copyHighTips[tipIndex]._id);
+                    int matchID = copyHighTips[tipIndex]._idMatch;
+                    copyHighTips.RemoveAt(tipIndex);
 
                     for (int j = 0; j < copyHighTips.Count; j++)
                     {

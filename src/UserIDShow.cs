@@ -3,8 +3,8 @@ using TMPro;
 
 public class UserIDShow : MonoBehaviour
 {
-    public void UpdateUserID(string asd)
+    public void UpdateUserID(string userID)
     {
-        gameObject.GetComponent<TextMeshProUGUI>().text = asd;
+        gameObject.GetComponent<TextMeshProUGUI>().text = userID;
     }
 }
