@@ -382,7 +382,7 @@ public class PanelManager : MonoBehaviour {
             .SetEventAttribute("ID", tipList[i]._id)
             .SetEventAttribute("IDMATCH", tipList[i]._idMatch)
             .SetEventAttribute("TIP", tipList[i].tip)
-            .SetEventAttribute("ODD", tipList[i].odd.ToString())
+            .SetEventAttribute("ODD", tipList[i].odd)
             .Send((response) => {
                 if (!response.HasErrors)
                 {
@@ -652,7 +652,7 @@ public class PanelManager : MonoBehaviour {
                         Transform tipPrefab = Instantiate(tipPrefabEdit, m.__tipsParent).GetComponent<Transform>();
                         tipPrefab.localScale = Vector3.one;
                         tipPrefab.GetChild(0).GetComponent<InputField>().text = ti.tip;
-                        tipPrefab.GetChild(1).GetComponent<InputField>().text = ti.odd.ToString();
+                        tipPrefab.GetChild(1).GetComponent<InputField>().text = ti.odd;
                         tipPrefab.GetComponent<TipBehavior>().id = ti._id;
                         tipPrefab.GetComponent<TipBehavior>().isNew = false;
                         // ti and tipPrefab are declared inside the loop, so each delete button
@@ -799,7 +799,7 @@ public class PanelManager : MonoBehaviour {
                 .SetEventAttribute("ID", tipToSend._id)
                 .SetEventAttribute("IDMATCH", tipToSend._idMatch)
                 .SetEventAttribute("TIP", tipToSend.tip)
-                .SetEventAttribute("ODD", tipToSend.odd.ToString())
+                .SetEventAttribute("ODD", tipToSend.odd)
                 .Send((response) => {
                     if (!response.HasErrors)
                     {
@@ -830,7 +830,7 @@ public class PanelManager : MonoBehaviour {
                 .SetEventAttribute("ID", tipToSend._id)
                 .SetEventAttribute("IDMATCH", tipToSend._idMatch)
                 .SetEventAttribute("TIP", tipToSend.tip)
-                .SetEventAttribute("ODD", tipToSend.odd.ToString())
+                .SetEventAttribute("ODD", tipToSend.odd)
                 .Send((response) => {
                     if (!response.HasErrors)
                     {

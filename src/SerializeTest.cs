@@ -32,17 +32,14 @@ public class SerializeTest : MonoBehaviour
 
 		Debug.Log(JsonUtility.ToJson(m,true));
 
-		string jsonToReceive = JsonUtility.ToJson(m);
-
 		new LogEventRequest().SetEventKey("test").SetEventAttribute("test",JsonUtility.ToJson(m)).Send((response) =>
 			{
 				if(!response.HasErrors)
 				{
 					Debug.Log("added");
-					string responseText = ((IDictionary<string,object>)response.ScriptData.BaseData)["val"].ToString();
+					string responseText = response.ScriptData.BaseData["val"].ToString();
 
-					_Match nm = new _Match();
-					nm = JsonUtility.FromJson<_Match>(responseText);
+					_Match nm = JsonUtility.FromJson<_Match>(responseText);
 					Debug.Log(nm.away);
 					Debug.Log("received");
 
