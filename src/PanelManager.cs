@@ -9,8 +9,6 @@ using UnityEngine.EventSystems;
 
 public class PanelManager : MonoBehaviour {
 
-    #region variables
-
     private void Awake()
     {
         Screen.SetResolution(500, 700, false);
@@ -30,8 +28,8 @@ public class PanelManager : MonoBehaviour {
     {
         if(Input.GetKeyDown(KeyCode.Tab) && AddMatchInputFields.Count > 0)
         {
-            // The index is static and is shared with the InputFieldID components, which presumably
-            // update it when a field is selected. Pressing Tab moves to the next field and wraps
+            // The index is static and is shared with the InputFieldID components, which set it
+            // when a field is selected. Pressing Tab moves to the next field and wraps
             // back to 0 past the last one. The list is only filled by InitAddMatchInputFields, so
             // Tab does nothing before "Add match" is opened.
             AddMatchInputFieldIndex++;
@@ -128,8 +126,6 @@ public class PanelManager : MonoBehaviour {
         addMatchBTN.enabled = val;
         editMatchBTN.enabled = val;
     }
-
-    #endregion
 
     public GameObject TipPrefab;
     public RectTransform TipsParent;
